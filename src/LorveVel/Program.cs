@@ -278,7 +278,8 @@ class Program
                 {
                     reader_AudioFile.CurrentTime = TimeSpan.FromSeconds(double.Parse(args[5]));
                     var shifter = new SmbPitchShiftingSampleProvider(reader_AudioFile.Take(TimeSpan.FromSeconds(double.Parse(args[6]))));
-                    shifter.PitchFactor = float.Parse(args[3]);
+                    // 倍率で速く再生すると音高も倍率で上がるので、先に倍率の逆数で下げておく
+                    shifter.PitchFactor = 1 / float.Parse(args[3]);
                     WaveFileWriter.CreateWaveFile16("temp.wav", shifter);
                 }
                 using (var reader_AudioFile = new AudioFileReader("temp.wav"))
@@ -286,7 +287,8 @@ class Program
                     var outFormat_default = new WaveFormat(int.Parse(args[4]), reader_AudioFile.WaveFormat.Channels);
                     try
                     {
-                        using (var reader1 = new MediaFoundationResampler(reader_AudioFile, outFormat_default))
+                        // サンプリングレートを倍率倍にしたものとして読み、テンポを変える
+                        using (var reader1 = new MediaFoundationResampler(new RawSourceWaveStream(reader_AudioFile, WaveFormat.CreateIeeeFloatWaveFormat((int)(reader_AudioFile.WaveFormat.SampleRate * float.Parse(args[3])), reader_AudioFile.WaveFormat.Channels)), outFormat_default))
                         {
                             WaveFileWriter.CreateWaveFile(args[1], reader1);
                         }

@@ -157,7 +157,7 @@ public class ProgramTests : IDisposable
     }
 
     [Fact]
-    public void TempoChangeShiftsAndResamplesSegment()
+    public void TempoChangeKeepsPitchAndShortensSegment()
     {
         WriteSine("in.wav", 16, 2, 44100);
 
@@ -165,7 +165,8 @@ public class ProgramTests : IDisposable
 
         var output = Measure("out.wav");
         Assert.Equal(new WaveFormat(22050, 16, 2), output.Format);
-        Assert.Equal(2.0, output.Seconds, 2);
-        Assert.InRange(output.Frequency, 655, 665);
+        // 1.5 倍のテンポで 2 秒が 1.333 秒になり、音高は変わらない
+        Assert.Equal(2.0 / 1.5, output.Seconds, 2);
+        Assert.InRange(output.Frequency, 435, 445);
     }
 }
