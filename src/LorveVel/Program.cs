@@ -136,9 +136,9 @@ class Program
 
                                 try
                                 {
-                                    using (var reader1 = new MediaFoundationResampler(reader, outFormat_default))
+                                    using (var resampler = new MediaFoundationResampler(reader, outFormat_default))
                                     {
-                                        WaveFileWriter.CreateWaveFile(args[1], reader1);
+                                        WaveFileWriter.CreateWaveFile(args[1], resampler);
                                     }
                                 }
                                 catch
@@ -284,13 +284,13 @@ class Program
                 }
                 using (var reader_AudioFile = new AudioFileReader("temp.wav"))
                 {
-                    var outFormat_default = new WaveFormat(int.Parse(args[4]), reader_AudioFile.WaveFormat.Channels);
+                    var outFormat = new WaveFormat(int.Parse(args[4]), reader_AudioFile.WaveFormat.Channels);
                     try
                     {
                         // サンプリングレートを倍率倍にしたものとして読み、テンポを変える
-                        using (var reader1 = new MediaFoundationResampler(new RawSourceWaveStream(reader_AudioFile, WaveFormat.CreateIeeeFloatWaveFormat((int)(reader_AudioFile.WaveFormat.SampleRate * float.Parse(args[3])), reader_AudioFile.WaveFormat.Channels)), outFormat_default))
+                        using (var resampler = new MediaFoundationResampler(new RawSourceWaveStream(reader_AudioFile, WaveFormat.CreateIeeeFloatWaveFormat((int)(reader_AudioFile.WaveFormat.SampleRate * float.Parse(args[3])), reader_AudioFile.WaveFormat.Channels)), outFormat))
                         {
-                            WaveFileWriter.CreateWaveFile(args[1], reader1);
+                            WaveFileWriter.CreateWaveFile(args[1], resampler);
                         }
                     }
                     catch
